@@ -1,0 +1,11 @@
+using System;
+
+namespace Torrimex.Navsuite.DeviceHandlers
+{
+    public interface IDeviceHandler
+    {
+        string Name { get; }
+
+        Guid Guid { get; }
+    }
+}
