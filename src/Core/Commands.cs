@@ -14,7 +14,7 @@ namespace Torrimex.Navsuite.Core.Commands
 
         public object Execute()
         {
-            ChannelManager.Instance.HandleCalculatedChannelUpdate(_ChannelID, _NewValue);
+            ChannelManager.ChannelManager.Instance.HandleCalculatedChannelUpdate(_ChannelID, _NewValue);
             return null;
         }
 

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Resources;
 
-using Torrimex.Navsuite.AlarmManager;
 using Torrimex.Navsuite.ChannelManager;
-using Torrimex.Navsuite.CMF;
 using Torrimex.Navsuite.CommandQueue;
 using Torrimex.Navsuite.Common;
 using Torrimex.Navsuite.Common.UnitConversion;

@@ -39,7 +39,7 @@ namespace Torrimex.Navsuite.Core
             _Voyage = new Voyage(calcChannels, navSpace);
             Distance dist = SetupProperties.GlobalProperties.Instance.NavigationWaypointArrivalDistance;
             _Voyage.WptArrivalDist = dist;
-            _Voyage.DefaultArrival = new ArrivalConditions.ArrivalByRemainingATD(dist);
+            _Voyage.DefaultArrival = new VoyageControl.ArrivalConditions.ArrivalByRemainingATD(dist);
             _Voyage.EndArrival = _Voyage.DefaultArrival;  // This will be the initial EndArrival condition.
 
             LoadPosition();

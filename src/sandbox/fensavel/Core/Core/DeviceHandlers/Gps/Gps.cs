@@ -6,7 +6,6 @@
 using System;
 using System.Timers;
 using Torrimex.Navsuite.ChannelManager.Channel;
-using Torrimex.Navsuite.ChannelManager.DataListener;
 using Torrimex.Navsuite.CommandQueue;
 using Torrimex.Navsuite.Core.Commands;
 using Torrimex.Navsuite.Core.DeviceInterfaces;

@@ -1,0 +1,35 @@
+using System;
+
+namespace Torrimex.Navsuite.Nmea2000
+{
+    /// <summary>
+    /// Holds the magnetic variation calculated from the vessel's position (degrees, east positive),
+    /// used while no variation channel is available.
+    /// </summary>
+    public class Nmea2000ChannelDataListener
+    {
+        #region Members
+        private static readonly Nmea2000ChannelDataListener _Instance = new Nmea2000ChannelDataListener();
+        private readonly object _Locker = new object();
+        private double? _CalculatedMagVar;
+        #endregion
+
+        private Nmea2000ChannelDataListener()
+        {
+        }
+
+        public static Nmea2000ChannelDataListener Instance
+        {
+            get { return _Instance; }
+        }
+
+        /// <summary>
+        /// Null when unknown (cleared after an accepted position leap).
+        /// </summary>
+        public double? CalculatedMagVar
+        {
+            get { lock (_Locker) { return _CalculatedMagVar; } }
+            set { lock (_Locker) { _CalculatedMagVar = value; } }
+        }
+    }
+}

@@ -1,0 +1,114 @@
+// STAND-IN for the vessel's sensor network (the device side, not part of this product).
+// It plays a scenario file to the Navsuite core over UDP: one block of `ChannelID=value` lines
+// a second (blocks are separated by blank lines, '#' starts a comment line), and on a `GET`
+// datagram it sends every channel's latest value again to the asker.
+// Usage: SensorServer <scenario> [corePort=47001] [ownPort=47000] [coreHost=localhost]
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Torrimex.Navsuite.Stubs
+{
+    public static class SensorServer
+    {
+        private static readonly object _Locker = new object();
+        private static readonly Dictionary<string, string> _Latest = new Dictionary<string, string>();
+
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("Usage: SensorServer <scenario> [corePort] [ownPort] [coreHost]");
+                return 2;
+            }
+            int corePort = args.Length > 1 ? int.Parse(args[1]) : 47001;
+            int ownPort = args.Length > 2 ? int.Parse(args[2]) : 47000;
+            string coreHost = args.Length > 3 ? args[3] : "localhost";
+            List<string> blocks = ReadBlocks(args[0]);
+
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, ownPort)))
+            {
+                new Thread(() => AnswerRequests(udp)) { IsBackground = true }.Start();
+                for (int i = 0; i < blocks.Count; i++)
+                {
+                    lock (_Locker)
+                    {
+                        foreach (string line in blocks[i].Split('\n'))
+                        {
+                            int equals = line.IndexOf('=');
+                            _Latest[line.Substring(0, equals)] = line;
+                        }
+                    }
+                    Send(udp, blocks[i], coreHost, corePort);
+                    Console.WriteLine("Sent block {0}/{1} to {2}:{3}", i + 1, blocks.Count, coreHost, corePort);
+                    Thread.Sleep(1000);
+                }
+                Console.WriteLine("Scenario finished.");
+            }
+            return 0;
+        }
+
+        // Blocks of "id=value" lines separated by blank lines.
+        private static List<string> ReadBlocks(string path)
+        {
+            List<string> blocks = new List<string>();
+            StringBuilder block = new StringBuilder();
+            foreach (string raw in File.ReadAllLines(path))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 && block.Length > 0)
+                {
+                    blocks.Add(block.ToString().TrimEnd('\n'));
+                    block.Clear();
+                }
+                else if (line.Contains("=") && !line.StartsWith("#"))
+                {
+                    block.Append(line).Append('\n');
+                }
+            }
+            if (block.Length > 0)
+            {
+                blocks.Add(block.ToString().TrimEnd('\n'));
+            }
+            return blocks;
+        }
+
+        private static void AnswerRequests(UdpClient udp)
+        {
+            IPEndPoint asker = new IPEndPoint(IPAddress.Any, 0);
+            while (true)
+            {
+                string request;
+                try
+                {
+                    request = Encoding.ASCII.GetString(udp.Receive(ref asker)).Trim();
+                }
+                catch (Exception)
+                {
+                    return;     // closed
+                }
+                if (request == "GET")
+                {
+                    string all;
+                    lock (_Locker)
+                    {
+                        all = string.Join("\n", _Latest.Values);
+                    }
+                    Send(udp, all, asker.Address.ToString(), asker.Port);
+                    Console.WriteLine("GET from {0}: sent every channel", asker);
+                }
+            }
+        }
+
+        private static void Send(UdpClient udp, string text, string host, int port)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            udp.Send(data, data.Length, host, port);
+        }
+    }
+}
