@@ -16,6 +16,7 @@ namespace Torrimex.Navsuite.ChannelManager
         private const string MagneticVariationID = "Mag.Variation+Automatic";
         private const string GPSQualityID = "Nav.GPS.Quality";
         private const string TrueSuffix = "+True";
+        private const string DirectionToSteerID = "Nav.Dest.DirectionToSteer+True";
         #endregion
 
         #region Members
@@ -214,7 +215,9 @@ namespace Torrimex.Navsuite.ChannelManager
         private static ClientChannel Clone(UserChannel channel, double? variation)
         {
             object value = channel.CurrentValue;
-            if (variation.HasValue && value is double && channel.ChannelID.EndsWith(TrueSuffix, StringComparison.Ordinal))
+            // The direction to steer is relative to the course: the same in either mode
+            if (variation.HasValue && value is double && channel.ChannelID.EndsWith(TrueSuffix, StringComparison.Ordinal)
+                && channel.ChannelID != DirectionToSteerID)
             {
                 double magnetic = ((double)value - variation.Value) % 360.0;
                 value = magnetic < 0.0 ? magnetic + 360.0 : magnetic;

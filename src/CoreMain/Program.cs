@@ -54,8 +54,8 @@ namespace Torrimex.Navsuite.Core
         /// </summary>
         public static void Stop()
         {
-            EventMediatorFacade.Publish(new ShutdownStartedEventArgs());
             UDPChannelDataListenerFacade.Stop();
+            EventMediatorFacade.Publish(new ShutdownStartedEventArgs());
             NavSpace.RouteLib.Flush();
             NavDevices.Shutdown();
             NavSpace.CleanUp();

@@ -97,11 +97,6 @@ namespace Torrimex.Navsuite.Geo
             return new Distance(a._Meters + b._Meters);
         }
 
-        public static Distance operator -(Distance a, Distance b)
-        {
-            return new Distance(a._Meters - b._Meters);
-        }
-
         public static Duration operator /(Distance d, Speed s)
         {
             return Duration.Hours(d._Meters / s.InMetersPerSecond / 3600.0);

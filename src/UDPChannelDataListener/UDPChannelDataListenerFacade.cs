@@ -35,9 +35,9 @@ namespace Torrimex.Navsuite.UDPChannelDataListener
                 {
                     return;
                 }
-                IPAddress local = IsLocal(AppSettingsHelper.UdpServerAddress) ? IPAddress.Loopback : IPAddress.Any;
                 try
                 {
+                    IPAddress local = IsLocal(AppSettingsHelper.UdpServerAddress) ? IPAddress.Loopback : IPAddress.Any;
                     _Client = new UdpClient(new IPEndPoint(local, AppSettingsHelper.UdpListenPort));
                 }
                 catch (SocketException exc)

@@ -123,6 +123,7 @@ namespace Torrimex.Navsuite.VoyageControl
             {
                 return;
             }
+            ResetArrival();
             if (_Next + 1 < _Route.Count)
             {
                 SetLeg(_Next + 1, pos);

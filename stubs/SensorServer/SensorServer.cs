@@ -1,8 +1,8 @@
 // STAND-IN for the vessel's sensor network (the device side, not part of this product).
-// It plays a scenario file to the Navsuite core over UDP: one block of `ChannelID=value` lines
-// a second (blocks are separated by blank lines, '#' starts a comment line), and on a `GET`
-// datagram it sends every channel's latest value again to the asker.
-// Usage: SensorServer <scenario> [corePort=47001] [ownPort=47000] [coreHost=localhost]
+// It plays a scenario file to the Navsuite core on this machine over UDP: one line a second, its
+// `ChannelID=value` entries (separated by ';') sent as the lines of one datagram ('#' starts a
+// comment line); on a `GET` datagram it sends every channel's latest value again to the asker.
+// Usage: SensorServer <scenario> [corePort=47001] [ownPort=47000]
 
 using System;
 using System.Collections.Generic;
@@ -23,12 +23,12 @@ namespace Torrimex.Navsuite.Stubs
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("Usage: SensorServer <scenario> [corePort] [ownPort] [coreHost]");
+                Console.Error.WriteLine("Usage: SensorServer <scenario> [corePort] [ownPort]");
                 return 2;
             }
             int corePort = args.Length > 1 ? int.Parse(args[1]) : 47001;
             int ownPort = args.Length > 2 ? int.Parse(args[2]) : 47000;
-            string coreHost = args.Length > 3 ? args[3] : "localhost";
+            string coreHost = "localhost";
             List<string> blocks = ReadBlocks(args[0]);
 
             using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, ownPort)))
@@ -45,7 +45,7 @@ namespace Torrimex.Navsuite.Stubs
                         }
                     }
                     Send(udp, blocks[i], coreHost, corePort);
-                    Console.WriteLine("Sent block {0}/{1} to {2}:{3}", i + 1, blocks.Count, coreHost, corePort);
+                    Console.WriteLine("Sent line {0}/{1} to {2}:{3}", i + 1, blocks.Count, coreHost, corePort);
                     Thread.Sleep(1000);
                 }
                 Console.WriteLine("Scenario finished.");
@@ -53,27 +53,17 @@ namespace Torrimex.Navsuite.Stubs
             return 0;
         }
 
-        // Blocks of "id=value" lines separated by blank lines.
+        // One second a line: "id=value" entries separated by ';' ('#' starts a comment line).
         private static List<string> ReadBlocks(string path)
         {
             List<string> blocks = new List<string>();
-            StringBuilder block = new StringBuilder();
             foreach (string raw in File.ReadAllLines(path))
             {
                 string line = raw.Trim();
-                if (line.Length == 0 && block.Length > 0)
+                if (line.Contains("=") && !line.StartsWith("#"))
                 {
-                    blocks.Add(block.ToString().TrimEnd('\n'));
-                    block.Clear();
+                    blocks.Add(line.Replace(';', '\n'));
                 }
-                else if (line.Contains("=") && !line.StartsWith("#"))
-                {
-                    block.Append(line).Append('\n');
-                }
-            }
-            if (block.Length > 0)
-            {
-                blocks.Add(block.ToString().TrimEnd('\n'));
             }
             return blocks;
         }

@@ -22,6 +22,8 @@ namespace Navsuite.Tests
 
         public void Dispose()
         {
+            Program.Stop();
+            Directory.Delete(DataFolder, true);
         }
     }
 

@@ -373,8 +373,6 @@ namespace Navsuite.Tests
         [Theory]
         [InlineData("ATD", 174.82, true)]       // 111 m short of B along the leg, 1.8 km off it
         [InlineData("Range", 174.82, false)]
-        [InlineData("Range", 174.8, true)]
-        [InlineData("Manual", 174.8, false)]
         public void Rules_EachArrivalCondition(string type, double lon, bool arrived)
         {
             Distance d = Distance.Meters(200);

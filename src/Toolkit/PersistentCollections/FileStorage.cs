@@ -58,8 +58,9 @@ namespace Torrimex.Toolkit.PersistentCollections
                 {
                     // a damaged line is skipped
                 }
-                if (item != null && !child)
+                if (!child)
                 {
+                    // points after a damaged route line belong to no route
                     if (top != null)
                     {
                         add(top);
