@@ -17,6 +17,7 @@ namespace Torrimex.Navsuite.EventMediator
         {
             public Type EventType;
             public MethodInfo Method;
+            public bool TakesArguments;
         }
 
         private static readonly object _Lock = new object();
@@ -67,7 +68,7 @@ namespace Torrimex.Navsuite.EventMediator
                     reached++;
                     try
                     {
-                        h.Method.Invoke(subscriber, h.Method.GetParameters().Length == 0 ? null : args.Arguments);
+                        h.Method.Invoke(subscriber, h.TakesArguments ? args.Arguments : null);
                     }
                     catch (TargetInvocationException ex)
                     {
@@ -103,7 +104,7 @@ namespace Torrimex.Navsuite.EventMediator
                         {
                             foreach (EventHandlerAttribute a in m.GetCustomAttributes(typeof(EventHandlerAttribute), false))
                             {
-                                list.Add(new Handler { EventType = a.EventType, Method = m });
+                                list.Add(new Handler { EventType = a.EventType, Method = m, TakesArguments = m.GetParameters().Length != 0 });
                             }
                         }
                     }
