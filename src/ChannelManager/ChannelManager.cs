@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Torrimex.Navsuite.ChannelManager.Channel;
+using Torrimex.Navsuite.Common.UnitConversion;
 using Torrimex.Navsuite.Nmea2000;
 
 namespace Torrimex.Navsuite.ChannelManager
@@ -124,6 +125,12 @@ namespace Torrimex.Navsuite.ChannelManager
             }
             if (changed)
             {
+                // A variation is available while the channel holds one or a calculated one is known
+                if (availabilityChanged && id == MagneticVariationID)
+                {
+                    NauticalFormatProvider.Instance.UpdateMagVarAvailability(
+                        value != null || Nmea2000ChannelDataListener.Instance.CalculatedMagVar.HasValue);
+                }
                 channel.RaiseChanged(availabilityChanged);
             }
         }

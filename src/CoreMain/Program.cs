@@ -7,6 +7,7 @@ using Torrimex.Navsuite.EventMediator;
 using Torrimex.Navsuite.EventMediatorPublishableEvents;
 using Torrimex.Navsuite.Geo;
 using Torrimex.Navsuite.ModelServer;
+using Torrimex.Navsuite.Nmea2000;
 using Torrimex.Navsuite.UDPChannelDataListener;
 
 namespace Torrimex.Navsuite.Core
@@ -33,6 +34,7 @@ namespace Torrimex.Navsuite.Core
         public static void Start()
         {
             NavDevices.Setup();
+            EventMediatorFacade.Subscribe(Nmea2000ChannelDataListener.Instance);
 
             NavSpace.Curve = Curve.Rhumb;
             NavSpace.RouteFactory = new RouteFactory();

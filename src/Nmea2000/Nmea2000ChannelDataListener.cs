@@ -1,4 +1,9 @@
 using System;
+using Torrimex.Navsuite.Common;
+using Torrimex.Navsuite.Common.UnitConversion;
+using Torrimex.Navsuite.EventMediatorInterface;
+using Torrimex.Navsuite.EventMediatorPublishableEvents;
+using Torrimex.Navsuite.Geo;
 
 namespace Torrimex.Navsuite.Nmea2000
 {
@@ -31,5 +36,23 @@ namespace Torrimex.Navsuite.Nmea2000
             get { lock (_Locker) { return _CalculatedMagVar; } }
             set { lock (_Locker) { _CalculatedMagVar = value; } }
         }
+
+        #region Event handlers
+        /// <summary>
+        /// Calculates the variation again at the first valid position while it is unknown.
+        /// </summary>
+        [EventHandler(typeof(PositionChangedEventArgs))]
+        private void PositionChanged(GlobePoint position, PositionStatus status, int numSats)
+        {
+            if (status != PositionStatus.Valid || CalculatedMagVar.HasValue)
+            {
+                return;
+            }
+            DateTime now = DateTime.Now;
+            CalculatedMagVar = MagneticVarianceCalculation.Calculate(position.LatDeg, position.LonDeg,
+                now.Year + (double)now.DayOfYear / 365.25);
+            NauticalFormatProvider.Instance.UpdateMagVarAvailability(true);
+        }
+        #endregion
     }
 }

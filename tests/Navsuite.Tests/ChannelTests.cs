@@ -106,9 +106,12 @@ namespace Navsuite.Tests
             Assert.True((bool)Run(new DetachChannelObserverCmd("Test.Calc", observer)));
             Assert.False((bool)Run(new DetachChannelObserverCmd("Test.Calc", observer)));
 
-            // Magnetic mode: true bearings served as magnetic, and marked M
-            NauticalFormatProvider.Instance.UpdateMagVarAvailability(true);
+            // Magnetic mode: true bearings served as magnetic, and marked M once the sensor gives a variation
+            Torrimex.Navsuite.Nmea2000.Nmea2000ChannelDataListener.Instance.CalculatedMagVar = null;
+            Run(new UpdateVariationSourceCmd(MagneticVariationSource.BuiltInSensor));
             Run(new UpdateBearingModeCmd(BearingMode.Magnetic));
+            Assert.Equal("80.0T", string.Format(NauticalFormatProvider.Instance, "{0:ns.Bearing}", 80.0));
+            CM.Instance.HandleSensorChannelUpdate(MagVar, 20.0);
             Assert.Equal(80.0, Client("Test.Course+True").CurrentValue);
             Assert.Equal(1.5, Client("Test.Calc").CurrentValue);
             Assert.Equal("80.0M", string.Format(NauticalFormatProvider.Instance, "{0:ns.Bearing}", 80.0));

@@ -179,7 +179,10 @@ namespace Navsuite.Tests
             Assert.True(NavSpace.Vessel.Position.Equals(auckland, 10));
             WaitFor(() => Reported(wellington, PositionStatus.Valid));
             Assert.True(NavSpace.Vessel.Position.Equals(wellington, 10));
-            Assert.Null(Nmea2000ChannelDataListener.Instance.CalculatedMagVar);
+
+            // The leap cleared the calculated variation; the valid fix calculates it for Wellington, with no sensor value
+            Assert.InRange(Nmea2000ChannelDataListener.Instance.CalculatedMagVar.Value, 21.5, 24.0);
+            WaitFor(() => { lock (_Variations) { return _Variations.Any(v => v > 21.5 && v < 24.0); } });
         }
 
         [Fact]
