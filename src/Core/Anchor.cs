@@ -26,12 +26,16 @@ namespace Torrimex.Navsuite.Core
         {
             Guid oldID =( _Object != null) ? _Object.Guid : newID;
             Torrimex.Navsuite.VoyageControl.AnchorEventEnum anchorEvent;
+            _AnchorAlarm = null;    // the watch takes the alarm's current delay
 
             if (newID != Guid.Empty)
             {
                 // check to see that we have an object
                 // by this guid.
-                _Object = NavSpace.UserObjectManager.Find(newID);
+                VoyageControl.INavObject obj = NavSpace.UserObjectManager.Find(newID);
+                if (obj == null)
+                    throw new ArgumentException("No object " + newID, "newID");
+                _Object = obj;
                 anchorEvent = Torrimex.Navsuite.VoyageControl.AnchorEventEnum.Set;
             }
             else
@@ -40,7 +44,7 @@ namespace Torrimex.Navsuite.Core
                 anchorEvent = Torrimex.Navsuite.VoyageControl.AnchorEventEnum.Cleared;
             }
 
-            EM.EventMediatorFacade.Publish(new Torrimex.Navsuite.EventMediatorPublishableEvents.AnchorEventArgs(oldID, anchorEvent));
+            EM.EventMediatorFacade.Publish(new Torrimex.Navsuite.EventMediatorPublishableEvents.AnchorEventArgs(newID != Guid.Empty ? newID : oldID, anchorEvent));
 			return(oldID);
         }
 

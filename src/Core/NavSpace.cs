@@ -139,7 +139,7 @@ namespace Torrimex.Navsuite.Core
             {
                 String strUTC = ch.CurrentValue as String;
                 double dUtcInSeconds;
-                if (!double.TryParse(strUTC, out dUtcInSeconds))
+                if (!double.TryParse(strUTC, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dUtcInSeconds))
                 {
                     return null;
                 }

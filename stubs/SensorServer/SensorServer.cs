@@ -41,7 +41,7 @@ namespace Torrimex.Navsuite.Stubs
                         foreach (string line in blocks[i].Split('\n'))
                         {
                             int equals = line.IndexOf('=');
-                            _Latest[line.Substring(0, equals)] = line;
+                            if (equals > 0) _Latest[line.Substring(0, equals).Trim()] = line;
                         }
                     }
                     Send(udp, blocks[i], coreHost, corePort);

@@ -98,17 +98,24 @@ namespace Navsuite.Tests
         [Fact]
         public void Job23_AnchorWatch()
         {
-            DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "Anchor" }, new Hashtable { { "Delay", 1 } }));
             MoveTo(0);
             Guid id = Add(0, 50, All, "[anchor]");
+            WaitFor(() => Count(ZoneFlags.Enter, id) > 0);
             Assert.Equal(id, Run(new SetAnchorPointCmd(id)));             // none before: its own id
             Assert.Equal(id, Run(new SetAnchorPointCmd(Guid.Empty)));
             Assert.True(Count(AnchorEventEnum.Set, id) == 1 && Count(AnchorEventEnum.Cleared, id) == 1);
-            Run(new SetAnchorPointCmd(id));
+            Run(new SetAnchorPointCmd(Add(0, 50, All, "[anchor]")));
+            Run(new SetAnchorPointCmd(id));                              // moved: Set of the new one
+            Assert.Equal(2, Count(AnchorEventEnum.Set, id));
+            Exception ex;
+            ModelServerSingleton.Instance.TryExecuteCommand(new SetAnchorPointCmd(Guid.NewGuid()), out ex);
+            Assert.True(ex is ArgumentException && NavSpace.Vessel.Anchor.GetAnchorObject().Guid == id);
             MoveTo(200);
-            WaitFor(() => Count(AnchorEventEnum.Dragging, id) > 0 && AlarmManager.Instance.IsRaised("Anchor"));
+            try { WaitFor(() => Count(AnchorEventEnum.Dragging, id) > 0 && AlarmManager.Instance.IsRaised("Anchor")); } catch { throw new Exception(NavSpace.Vessel.Position.LatDeg + " " + NavSpace.Vessel.Position.LonDeg + " " + N(200).LatDeg + " " + N(0).LatDeg + " " + string.Join(" ", _Log.GetRange(0, 8))); }
             MoveTo(0);
-            WaitFor(() => Count(AnchorEventEnum.Holding, id) > 0);
+            try { WaitFor(() => Count(AnchorEventEnum.Holding, id) > 0); } catch { throw new Exception(string.Join(" ", _Log) + " other=" ); }
+            DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "Anchor" }, new Hashtable { { "Delay", 1 } }));
+            Run(new SetAnchorPointCmd(id));                              // a new watch takes the delay
             int dragging = Count(AnchorEventEnum.Dragging, id);
             MoveTo(200);
             WaitFor(() => Count(AnchorEventEnum.Dragging, id) >= dragging + 2);    // left, then again after the delay

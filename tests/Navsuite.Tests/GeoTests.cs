@@ -49,6 +49,7 @@ namespace Navsuite.Tests
             Assert.Equal(14.4, sog.Calc(At(0.08, 0), t.AddSeconds(20)).InKnots, 6);
             Assert.Equal(14.4, sog.Calc(At(1.0, 0), t.AddSeconds(30)).InKnots, 6);   // jump: last speed, restart
             Assert.Equal(0.0, sog.Calc(At(1.04, 0), t.AddSeconds(40)).InKnots, 6);
+            Assert.Equal(0.0, sog.Calc(At(2.0, 0), t.AddSeconds(50)).InKnots, 6);    // jump from the only point
         }
 
         [Fact]

@@ -91,6 +91,8 @@ namespace Navsuite.Tests
                 Run(new SaveChartSettingsCmd("Page1", new byte[] { 1, 2, 3 }));
                 Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])Run(new LoadChartSettingsCmd("Page1")));
                 Assert.Null(Run(new LoadChartSettingsCmd("NoSuchPage")));
+                Run(new SaveChartSettingsCmd("../Page2", new byte[] { 7 }));    // kept in the pages folder
+                Assert.Equal(new byte[] { 7 }, (byte[])Run(new LoadChartSettingsCmd("Page2")));
 
                 object reached = Run(new SaveAndPublishChartSettingsCmd("Page1", new byte[] { 4 }, "Zoom", 5));
                 Assert.True((int)reached >= 1);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -32,6 +33,7 @@ namespace Navsuite.Tests
             "Vessel.Heading.Ground+True", "Vessel.Speed.Ground", "Vessel.Speed.Water", "Mag.Variation+Automatic", "Nav.UTC" };
         private readonly List<object[]> _Positions = new List<object[]>();
         private readonly List<double> _Variations = new List<double>();
+        private readonly List<GPSQuality> _Qualities = new List<GPSQuality>();
 
         public StartTests(CoreFixture fixture)
         {
@@ -63,6 +65,15 @@ namespace Navsuite.Tests
             lock (_Variations)
             {
                 _Variations.Add(Math.Round(variation.InDeg, 6));
+            }
+        }
+
+        [EventHandler(typeof(GPSQualityChangedEventArgs))]
+        private void OnQuality(GPSQuality quality)
+        {
+            lock (_Qualities)
+            {
+                _Qualities.Add(quality);
             }
         }
 
@@ -161,6 +172,12 @@ namespace Navsuite.Tests
             Send("Nav.UTC=\"1768510800\"");
             WaitFor(() => NavSpace.UniversalTimeFromGPS() != null);
             Assert.Equal(new DateTime(2026, 1, 15, 21, 0, 0, DateTimeKind.Utc), NavSpace.UniversalTimeFromGPS());
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");          // a fraction of a second, in any culture
+            CM.Instance.HandleSensorChannelUpdate("Nav.UTC", "1768510800.4");
+            DateTime? utc = NavSpace.UniversalTimeFromGPS();
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(new DateTime(2026, 1, 15, 21, 0, 0, DateTimeKind.Utc), utc);
             Send("Nav.UTC=");
             WaitFor(() => NavSpace.UniversalTimeFromGPS() == null);
         }
@@ -183,6 +200,14 @@ namespace Navsuite.Tests
             // The leap cleared the calculated variation; the valid fix calculates it for Wellington, with no sensor value
             Assert.InRange(Nmea2000ChannelDataListener.Instance.CalculatedMagVar.Value, 21.5, 24.0);
             WaitFor(() => { lock (_Variations) { return _Variations.Any(v => v > 21.5 && v < 24.0); } });
+
+            // Crossing 180° is no leap
+            GlobePoint east = Deg(-16.0, 179.9995), west = Deg(-16.0, -179.9995);
+            Send(Fix(-16.0, 179.9995, 4));
+            WaitFor(() => Reported(east, PositionStatus.Valid));
+            Send(Fix(-16.0, -179.9995, 4));
+            WaitFor(() => Reported(west, PositionStatus.Valid));
+            Assert.False(Reported(east, PositionStatus.Unreliable));
         }
 
         [Fact]
@@ -195,10 +220,16 @@ namespace Navsuite.Tests
             // Quality Valid (no precise fix): InvalidFix, still moved at acceptance level Term
             Send(Fix(-36.81, 174.81, 1));
             WaitFor(() => Reported(b, PositionStatus.InvalidFix));
+            lock (_Qualities)
+            {
+                Assert.Equal(GPSQuality.Valid, _Qualities.Last());
+            }
             Assert.True(NavSpace.Vessel.Position.Equals(b, 10));
             WaitFor(() => AlarmManager.Instance.IsRaised("GPS"));
             Send(Fix(-36.81, 174.81, 4));
             WaitFor(() => !AlarmManager.Instance.IsRaised("GPS"));
+            Send("Nav.GPS.Quality=");                                       // quality lost: the alarm again
+            WaitFor(() => AlarmManager.Instance.IsRaised("GPS"));
         }
     }
 }

@@ -165,8 +165,8 @@ namespace Navsuite.Tests
             Assert.False(h.Display || h.ShowDirection);
             Assert.NotEqual("Harbour run", Header(b).Name);
 
-            Run(new TrackCmd(TrackAction.Terminate));
             Run(new TrackCmd(TrackAction.Delete, b));
+            Assert.Null(Voyage.Track);
             Assert.False(File.Exists(TrackFile(b, ".trk")));
             Assert.DoesNotContain(Headers(TrackQueryType.All, null), t => t.ID == b);
             Assert.Equal(new[] { TrackEventType.Renamed, TrackEventType.Hidden, TrackEventType.ArrowsDisabled },
@@ -202,11 +202,11 @@ namespace Navsuite.Tests
             Guid id = StartNew();
             Run(new TrackCmd(TrackAction.AddTrackPoint, TrackPointCause.Manual));
             Run(new TrackCmd(TrackAction.Terminate));
-            Run(new TrackCmd(TrackAction.Rename, id, "Export run"));
+            Run(new TrackCmd(TrackAction.Rename, id, "Tāmaki run"));
             Run(new ExportTrackCmd(id));
 
             XElement x = XDocument.Load(Path.ChangeExtension(TrackFile(id, ".trk"), ".xml")).Root;
-            Assert.Equal("Export run", (string)x.Attribute("Name"));
+            Assert.Equal("Tāmaki run", (string)x.Attribute("Name"));
             Assert.Equal(id.ToString("D"), (string)x.Attribute("ID"));
             Assert.Equal(new[] { "Manual", "TrackEndManual" }, x.Elements("TrackPoint").Select(e => (string)e.Attribute("Cause")));
         }

@@ -46,7 +46,10 @@ namespace Torrimex.Navsuite.Core.Commands
                 #region Write the Track details
 
                 bw.Write((uint)_Track.TotalDistance.InMeters);
-                bw.Write(_Track.Name.PadRight(40));
+                // The name takes 40 bytes, whatever its letters, so the points keep their place
+                string name = _Track.Name;
+                while (System.Text.Encoding.UTF8.GetByteCount(name) > 40) name = name.Substring(0, name.Length - 1);
+                bw.Write(name.PadRight(40 + name.Length - System.Text.Encoding.UTF8.GetByteCount(name)));
 
                 _Track.DataOffset = fs.Position;                                
 

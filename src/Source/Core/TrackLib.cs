@@ -352,6 +352,8 @@ namespace Torrimex.Navsuite.Core
 			ITrack track = this.Find(id);
 			if (track != null)
 			{
+				if (NavSpace.Vessel.Voyage.Track == track)
+					SetCurrent(Guid.Empty);
 				Remove(id);
 				File.Delete(TrackFileName(track, TrackFileExt));
                 // Ensure CTRK file is deleted if it exists

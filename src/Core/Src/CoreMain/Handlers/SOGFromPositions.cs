@@ -14,7 +14,7 @@ namespace Torrimex.Navsuite.Core.DeviceHandlers
 
         public Speed Calc(GlobePoint pos, DateTime dt)
         {
-            if (_Avg.Fill > 1)
+            if (_Avg.Fill > 0)
             {
                 PositionData lastPos = (PositionData)_Avg.Latest;
                 IGlobeCalc calc = GlobeCalc.Instance(Curve.Rhumb);

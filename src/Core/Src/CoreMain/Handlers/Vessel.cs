@@ -82,7 +82,7 @@ namespace Torrimex.Navsuite.Core
 
         private void SavePosition()
         {
-            long now = DateTime.Now.Ticks;
+            long now = DateTime.UtcNow.Ticks;
             if (now > _TicksPositionLastSaved + 49000000L)
             {
                 DataCacheServerSingleton.Instance.ExecuteCommand(new SaveVesselPositionCmd(_PositionPath, base.Position, base.GroundVector));

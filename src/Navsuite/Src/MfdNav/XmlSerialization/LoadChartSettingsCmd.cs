@@ -19,7 +19,7 @@ namespace Torrimex.Navsuite.Core.Commands
         {
             try
             {
-                var fileName = _ID + ".xml";
+                var fileName = Path.GetFileName(_ID) + ".xml";
                 var fullName = Path.Combine(DataDirectoryHelper.CurrentSchemaCurrentPath(DataType.NavPages), fileName);
                 if (!File.Exists(fullName))
                     return null;

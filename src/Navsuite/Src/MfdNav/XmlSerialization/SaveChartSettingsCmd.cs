@@ -20,7 +20,7 @@ namespace Torrimex.Navsuite.Core.Commands
         public object Execute()
         {
             // save chart settings
-            var fileName = ID + ".xml";
+            var fileName = Path.GetFileName(ID) + ".xml";
             var fullName = Path.Combine(DataDirectoryHelper.CurrentSchemaCurrentPath(DataType.NavPages), fileName);
             File.WriteAllBytes(fullName, _Settings);
             return null;

@@ -362,7 +362,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
             char msgType = 'U';
             if ( _FixQualitySource == FixQualitySource.GPSQ && !GPSQualityChannelAvailable() )
             {
-                if ( HasTurnedInvalid( GPSQuality.Invalid ) )
+                if ( _PositionStatus == PositionStatus.Unreliable || _PositionStatus == PositionStatus.Valid )
                 {
                     msgType = 'R';
                 }
@@ -566,7 +566,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
 
         private bool IsReliablePosition( GlobePoint pos )
         {
-            if ( Math.Abs( _Position.Lat - pos.Lat ) < _PositionLeap && Math.Abs( _Position.Lon - pos.Lon ) < _PositionLeap )
+            if ( Math.Abs( _Position.Lat - pos.Lat ) < _PositionLeap && Math.Abs( Math.IEEERemainder( _Position.Lon - pos.Lon, 2 * Math.PI ) ) < _PositionLeap )
             {
                 return true;
             }
@@ -710,7 +710,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
 
                 if ( HasTurnedInvalid( newGpsQuality ) )
                 {
-                    EventMediatorFacade.PublishHighPriority( new GPSQualityChangedEventArgs( _GPSQuality ) );
+                    EventMediatorFacade.PublishHighPriority( new GPSQualityChangedEventArgs( newGpsQuality ) );
                 }
                 _GPSQuality = newGpsQuality;
             }
