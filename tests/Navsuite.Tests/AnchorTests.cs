@@ -111,9 +111,9 @@ namespace Navsuite.Tests
             ModelServerSingleton.Instance.TryExecuteCommand(new SetAnchorPointCmd(Guid.NewGuid()), out ex);
             Assert.True(ex is ArgumentException && NavSpace.Vessel.Anchor.GetAnchorObject().Guid == id);
             MoveTo(200);
-            try { WaitFor(() => Count(AnchorEventEnum.Dragging, id) > 0 && AlarmManager.Instance.IsRaised("Anchor")); } catch { throw new Exception(NavSpace.Vessel.Position.LatDeg + " " + NavSpace.Vessel.Position.LonDeg + " " + N(200).LatDeg + " " + N(0).LatDeg + " " + string.Join(" ", _Log.GetRange(0, 8))); }
+            WaitFor(() => Count(AnchorEventEnum.Dragging, id) > 0 && AlarmManager.Instance.IsRaised("Anchor"));
             MoveTo(0);
-            try { WaitFor(() => Count(AnchorEventEnum.Holding, id) > 0); } catch { throw new Exception(string.Join(" ", _Log) + " other=" ); }
+            WaitFor(() => Count(AnchorEventEnum.Holding, id) > 0);
             DataCache.Instance.AccessDataCache(new UpdateRowAccessor(typeof(AlarmConfiguration).FullName, "Alarm", new object[] { "Anchor" }, new Hashtable { { "Delay", 1 } }));
             Run(new SetAnchorPointCmd(id));                              // a new watch takes the delay
             int dragging = Count(AnchorEventEnum.Dragging, id);
