@@ -22,7 +22,7 @@ namespace Torrimex.Navsuite.Core.Commands
       GlobePoint vpos = NavSpace.Vessel.Position;
 
       DirectoryInfo di = new DirectoryInfo(NavSpace.TrackLib.Folder);
-      FileInfo[] fi = di.GetFiles("*.trk");
+      FileInfo[] fi = di.GetFiles(TrackLib.TrackFileSearch);
       foreach (FileInfo f in fi)
       {
         FileStream fs = f.OpenRead();
@@ -49,7 +49,7 @@ namespace Torrimex.Navsuite.Core.Commands
         }
       }
 
-      fi = di.GetFiles("*.Ctrk"); //current tracks
+      fi = di.GetFiles(TrackLib.CurrentTrackFileSearch); //current tracks
       if (fi.Length > 1)
       {
         TrackStorageHelper.SetNoneCurrent();

@@ -33,7 +33,7 @@ namespace Torrimex.Navsuite.Core.Commands
                 BinaryWriter bw = new BinaryWriter(fs);
 
                 bw.Write((byte)1); //Write Version number
-                bw.Write((byte)_Track.Color);
+                bw.Write(_Track.Color);
                 
                 TimeSpan ts = _Track.TimeCreated - Constants.Conversion.UTCTimeDatum;
                 bw.Write((int)ts.TotalSeconds);
@@ -41,7 +41,7 @@ namespace Torrimex.Navsuite.Core.Commands
                 short display = (short)((_Track.Display ? 1 : 0) + (_Track.ShowDirection ? 2 : 0));
                 
 
-                bw.Write((short)display);                
+                bw.Write(display);                
                 
                 #region Write the Track details
 
@@ -105,7 +105,7 @@ namespace Torrimex.Navsuite.Core.Commands
                 TimeSpan ts = tp.TimeCreated - Constants.Conversion.UTCTimeDatum;
                 bw.Write((int)ts.TotalSeconds);
 
-                bw.Write((byte)(int)tp.Cause);
+                bw.Write((byte)tp.Cause);
 
                 #region Write Depth
 
@@ -214,10 +214,10 @@ namespace Torrimex.Navsuite.Core.Commands
 
             ITrack track = NavSpace.TrackLib.Find(_TrackID);
             FileStream fs = NavSpace.TrackLib.OpenTrackFile(track, FileMode.Open);
-            System.Xml.XmlWriter xr = System.Xml.XmlWriter.Create(Path.ChangeExtension(fs.Name, ".xml"));
+            System.Xml.XmlWriter xw = System.Xml.XmlWriter.Create(Path.ChangeExtension(fs.Name, ".xml"));
 
-            xr.WriteStartDocument();
-            xr.WriteStartElement("Track");
+            xw.WriteStartDocument();
+            xw.WriteStartElement("Track");
 
             try
             {
@@ -228,44 +228,44 @@ namespace Torrimex.Navsuite.Core.Commands
                 if (version == 1)
                 {
 
-                    ITrack track2 = TrackFileFormat.ReadTrackHeader(br, GlobePoint.Zero, null);
+                    ITrack header = TrackFileFormat.ReadTrackHeader(br, GlobePoint.Zero, null);
 
 
-                    xr.WriteAttributeString("ID", _TrackID.ToString("D"));
-                    xr.WriteAttributeString("Version", "1");
+                    xw.WriteAttributeString("ID", _TrackID.ToString("D"));
+                    xw.WriteAttributeString("Version", "1");
 
-                    xr.WriteAttributeString("Name", track2.Name);
-                    xr.WriteAttributeString("TimeCreated", track2.TimeCreated.ToString("yyyy-MM-dd HH:mm:ss"));
-                    xr.WriteAttributeString("Display", track2.Display.ToString());
-                    xr.WriteAttributeString("ShowDirection", track2.ShowDirection.ToString());
-                    xr.WriteAttributeString("TotalDistance", track2.TotalDistance.ToString());
+                    xw.WriteAttributeString("Name", header.Name);
+                    xw.WriteAttributeString("TimeCreated", header.TimeCreated.ToString("yyyy-MM-dd HH:mm:ss"));
+                    xw.WriteAttributeString("Display", header.Display.ToString());
+                    xw.WriteAttributeString("ShowDirection", header.ShowDirection.ToString());
+                    xw.WriteAttributeString("TotalDistance", header.TotalDistance.ToString());
 
 
                     while (fs.Position < fsl) //Load all track points
                     {
                         ITrackPoint trackPoint = TrackFileFormat.ReadTrackPoint(br);
 
-                        xr.WriteStartElement("TrackPoint");
+                        xw.WriteStartElement("TrackPoint");
                         GlobePoint gp = trackPoint.Position;
 
-                        xr.WriteAttributeString("Lat", string.Format(NauticalFormatProvider.Instance, "{0:ns.Latitude}", gp.LatDeg));
-                        xr.WriteAttributeString("Lon", string.Format(NauticalFormatProvider.Instance, "{0:ns.Longitude}", gp.LonDeg));
-                        xr.WriteAttributeString("TimeCreated", trackPoint.TimeCreated.ToString("yyyy-MM-dd HH:mm:ss"));
-                        xr.WriteAttributeString("Cause", trackPoint.Cause.ToString());
-                        xr.WriteAttributeString("Speed",
+                        xw.WriteAttributeString("Lat", string.Format(NauticalFormatProvider.Instance, "{0:ns.Latitude}", gp.LatDeg));
+                        xw.WriteAttributeString("Lon", string.Format(NauticalFormatProvider.Instance, "{0:ns.Longitude}", gp.LonDeg));
+                        xw.WriteAttributeString("TimeCreated", trackPoint.TimeCreated.ToString("yyyy-MM-dd HH:mm:ss"));
+                        xw.WriteAttributeString("Cause", trackPoint.Cause.ToString());
+                        xw.WriteAttributeString("Speed",
                           string.Format(NauticalFormatProvider.Instance, "{0:ns.Speed.+u[0.0]}", trackPoint.Speed.InMetersPerSecond));
                         if (!trackPoint.Depth.Equals(Depth.Unknown))
                         {
-                            xr.WriteAttributeString("Depth",
+                            xw.WriteAttributeString("Depth",
                               string.Format(NauticalFormatProvider.Instance, "{0:ns.Depth.+u[0.0]}", trackPoint.Depth.InMeters));
                         }
                         if (!trackPoint.WaterTemperature.Equals(Temperature.Unknown))
                         {
-                            xr.WriteAttributeString("WaterTemperature",
+                            xw.WriteAttributeString("WaterTemperature",
                               string.Format(NauticalFormatProvider.Instance, "{0:ns.Temperature.+u[0.0]}", trackPoint.WaterTemperature.InCelsius));
                         }
 
-                        xr.WriteEndElement();
+                        xw.WriteEndElement();
                     }
 
                 }
@@ -277,9 +277,9 @@ namespace Torrimex.Navsuite.Core.Commands
             {
                 NavSpace.TrackLib.CloseTrackFile(fs);
                 
-                xr.WriteEndElement();
-                xr.WriteEndDocument();
-                xr.Close();
+                xw.WriteEndElement();
+                xw.WriteEndDocument();
+                xw.Close();
             }
 
         }
@@ -379,29 +379,29 @@ namespace Torrimex.Navsuite.Core.Commands
 
             #region Read Position
 
-            int x = br.ReadInt32();
-            int y = br.ReadInt32();
+            int lat = br.ReadInt32();
+            int lon = br.ReadInt32();
                         
-            GlobePoint pos = new GlobePoint((double)x/683565275.5764316, (double)y/683565275.5764316);
+            GlobePoint pos = new GlobePoint(lat/683565275.5764316, lon/683565275.5764316);
             
             #endregion
 
 
-            int st = br.ReadInt32();
-            DateTime dt = Constants.Conversion.UTCTimeDatum.AddSeconds(st);
+            int seconds = br.ReadInt32();
+            DateTime dt = Constants.Conversion.UTCTimeDatum.AddSeconds(seconds);
 
             TrackPointCause cause = (TrackPointCause)br.ReadByte();
 
             #region Read Depth
-            const int minInt = int.MinValue;
+            const int unknownDepth = int.MinValue;
             int depth = br.ReadInt32();
-            Depth d = (depth == minInt) ? Depth.Unknown : Depth.Meters((double)depth / 100);
+            Depth d = (depth == unknownDepth) ? Depth.Unknown : Depth.Meters((double)depth / 100);
             #endregion
 
             #region Read temperature
-            const short minShort = -27300;
+            const short unknownTemperature = -27300;
             short temp = br.ReadInt16();
-            Temperature t = (temp == minShort) ? Temperature.Unknown : Temperature.Celsius((double)temp / 100);
+            Temperature t = (temp == unknownTemperature) ? Temperature.Unknown : Temperature.Celsius((double)temp / 100);
             #endregion
 
             Speed s = Speed.Knots((double)br.ReadInt16() / 100);

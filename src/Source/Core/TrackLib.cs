@@ -158,7 +158,7 @@ namespace Torrimex.Navsuite.Core
 
 		}
 
-		internal void AddNofify(ITrack track)
+		internal void AddNotify(ITrack track)
 		{
 			Add(track);
 

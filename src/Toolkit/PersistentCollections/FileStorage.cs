@@ -48,17 +48,17 @@ namespace Torrimex.Toolkit.PersistentCollections
             IPersistentItem top = null;
             foreach (string line in File.ReadAllLines(fileName))
             {
-                bool child = line.StartsWith("\t");
+                bool isChild = line.StartsWith("\t");
                 IPersistentItem item = null;
                 try
                 {
-                    item = builder.Build(line.TrimStart('\t'), child ? top : null);
+                    item = builder.Build(line.TrimStart('\t'), isChild ? top : null);
                 }
                 catch (FormatException)
                 {
                     // a damaged line is skipped
                 }
-                if (!child)
+                if (!isChild)
                 {
                     // points after a damaged route line belong to no route
                     if (top != null)
@@ -87,11 +87,11 @@ namespace Torrimex.Toolkit.PersistentCollections
                 lines.Add(item.Persist());
                 if (item.Children != null)
                 {
-                    foreach (IPersistentItem c in item.Children)
+                    foreach (IPersistentItem child in item.Children)
                     {
-                        if (_Filter(c))
+                        if (_Filter(child))
                         {
-                            lines.Add("\t" + c.Persist());
+                            lines.Add("\t" + child.Persist());
                         }
                     }
                 }

@@ -47,11 +47,9 @@ namespace Torrimex.Navsuite.Core.Commands
             }
 
             // Convert it to a packable array
-            object result = (track!=null)
-                            ? (KeyValuePair<TrackPointAspects, object>[])track.Extract(_Aspects)
+            return (track!=null)
+                            ? track.Extract(_Aspects)
                             : null;
-
-            return result;
         }
         #endregion
 

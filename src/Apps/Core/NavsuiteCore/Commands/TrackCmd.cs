@@ -68,7 +68,7 @@ namespace Torrimex.Navsuite.Core.Commands
                     track.Display = true;
                     SaveTrackHeaderCmd saveTrackHeaderCommand = new SaveTrackHeaderCmd(track);
                     saveTrackHeaderCommand.Execute();
-                    trackLib.AddNofify(track);
+                    trackLib.AddNotify(track);
                     trackLib.SetCurrent(track.ID); 
                     break;
                 

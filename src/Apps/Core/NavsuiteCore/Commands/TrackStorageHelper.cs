@@ -44,7 +44,7 @@ namespace Torrimex.Navsuite.Core.Commands
 
         internal static void SetNoneCurrent()
         {
-            ICommand cmd = new DeleteFilesCmd(NavSpace.TrackLib.Folder, "*.Ctrk");
+            ICommand cmd = new DeleteFilesCmd(NavSpace.TrackLib.Folder, TrackLib.CurrentTrackFileSearch);
             DataCacheServerSingleton.Instance.ExecuteCommand(cmd);
         }
 
