@@ -298,8 +298,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
             {
                 ModelServerSingleton.Instance.TryExecuteCommand( cmd, out exception );
             }
-            bool commandSucceeded = ( exception == null );
-            return commandSucceeded;
+            return ( exception == null );
         }
         #endregion
 
@@ -359,12 +358,12 @@ namespace Torrimex.Navsuite.DeviceHandlers
             // the GPS_Q is guaranteed to exist (it depends on the order of device list).
             int numSats = 0;
             bool setPos = false;
-            char msgType = 'U';
+            char alarmAction = 'U';
             if ( _FixQualitySource == FixQualitySource.GPSQ && !GPSQualityChannelAvailable() )
             {
                 if ( _PositionStatus == PositionStatus.Unreliable || _PositionStatus == PositionStatus.Valid )
                 {
-                    msgType = 'R';
+                    alarmAction = 'R';
                 }
                 _GPSQuality = GPSQuality.Invalid;
                 // api wants us to clear out any previous value so resetting the status.
@@ -380,7 +379,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
             {
                 if ( _PositionStatus == PositionStatus.Unreliable || _PositionStatus == PositionStatus.Valid )
                 {
-                    msgType = 'R';
+                    alarmAction = 'R';
                 }
                 _PositionStatus = PositionStatus.InvalidFix;
                 if ( _PosAcceptLevel <= PosAccept.Level1 )
@@ -404,7 +403,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
             {
                 if ( _PositionStatus != PositionStatus.Valid )
                 {
-                    msgType = 'C';
+                    alarmAction = 'C';
                 }
                 _PositionStatus = PositionStatus.Valid;
                 numSats = ( _GPSQuality == GPSQuality.ValidPrecise ? 2 : ( _GPSQuality == GPSQuality.ValidPreciseHAcc ? 1 : 0 ) );
@@ -426,11 +425,11 @@ namespace Torrimex.Navsuite.DeviceHandlers
             // - while it could be OK to not send, it's going to be waaay too hard to check for all the edge-cases.
             EventMediatorFacade.PublishHighPriority( new PositionChangedEventArgs( _Position, _PositionStatus, numSats ) );
 
-            if ( msgType == 'R' )
+            if ( alarmAction == 'R' )
             {
                 AlarmManager.Instance.RaiseAlarm( "GPS", new string[] { } );
             }
-            else if ( msgType == 'C' )
+            else if ( alarmAction == 'C' )
             {
                 AlarmManager.Instance.ClearAlarm( "GPS" );
             }
@@ -719,10 +718,10 @@ namespace Torrimex.Navsuite.DeviceHandlers
         private bool HasTurnedInvalid( GPSQuality newQuality )
         {
             // The previous quality was Precise / PreciseHAcc or better
-            if ( (int)_GPSQuality >= (int)GPSQuality.ValidPreciseHAccOnly )
+            if ( _GPSQuality >= GPSQuality.ValidPreciseHAccOnly )
             {
                 // And new quality is not very good either.
-                if ( (int)newQuality <= (int)GPSQuality.Valid )
+                if ( newQuality <= GPSQuality.Valid )
                 {
                     return true;
                 }

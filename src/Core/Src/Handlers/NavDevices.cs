@@ -11,7 +11,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
     public abstract class NavDevices
     {
         private static bool _Started = false;
-        private static int _Mode = 1;
+        private static int _Mode = (int)NavDevicesModeEnum.LiveMode;
 		private static ChannelManager.ChannelManager _ChannelManager = null;
 
 		internal static Radar[] _Radars;

@@ -24,7 +24,7 @@ namespace Torrimex.Navsuite.DeviceHandlers
         private IChannel _TrueHeadingCalc;
 		private IChannel _MagVar;
 		private IChannel _MagHeading;
-		private IChannel _Position;
+		private IChannel _Altitude;
 
 		private Angle _Heading = Angle.Zero;
 		private BearingMode _Mode = BearingMode.None;
@@ -82,8 +82,8 @@ namespace Torrimex.Navsuite.DeviceHandlers
 			_MagVar = ChannelManager.ChannelManager.Instance.GetUserChannelByID("Mag.Variation+Automatic");
 			_MagVar.CurrentValueChanged += new EventHandler(_HeadingSensor_CurrentValueChanged);
 
-			//just get the position channel, no subscription
-			_Position = ChannelManager.ChannelManager.Instance.GetUserChannelByID("Vessel.Altitude-NMEA2000");
+			//just get the altitude channel, no subscription
+			_Altitude = ChannelManager.ChannelManager.Instance.GetUserChannelByID("Vessel.Altitude-NMEA2000");
 		}
 
 		public void ShutDown()
@@ -116,9 +116,9 @@ namespace Torrimex.Navsuite.DeviceHandlers
 				_MagHeading = null;
 			}
 
-			if (_Position != null)
+			if (_Altitude != null)
 			{
-				_Position = null;
+				_Altitude = null;
 			}
 		}
 		

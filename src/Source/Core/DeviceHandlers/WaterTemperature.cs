@@ -84,9 +84,9 @@ namespace Torrimex.Navsuite.DeviceHandlers
 				_WaterTemp = Temperature.Unknown;
 			}
 
-			Exception e0;
-			ModelServerSingleton.Instance.TryBeginExecuteCommand( new WaterTemperatureCmd(_WaterTemp), out e0 );
-			if (e0 == null)
+			Exception exception;
+			ModelServerSingleton.Instance.TryBeginExecuteCommand( new WaterTemperatureCmd(_WaterTemp), out exception );
+			if (exception == null)
 			{
 				EventMediatorFacade.Publish( 
 					new WaterTemperatureChangedEventArgs(_WaterTemp) );

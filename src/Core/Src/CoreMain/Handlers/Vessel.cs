@@ -58,10 +58,10 @@ namespace Torrimex.Navsuite.Core
             {
                 try
                 {
-                    string text = File.ReadAllText(_PositionPath);
-                    if (String.IsNullOrEmpty(text))
+                    string savedPosition = File.ReadAllText(_PositionPath);
+                    if (String.IsNullOrEmpty(savedPosition))
                         return;
-                    string[] vals = text.Split(',');
+                    string[] vals = savedPosition.Split(',');
                     if (vals.Length < 2)
                         return;
                     base.Position = new GlobePoint(Angle.Deg(Double.Parse(vals[0], CultureInfo.InvariantCulture)), Angle.Deg(Double.Parse(vals[1], CultureInfo.InvariantCulture)));
@@ -69,7 +69,7 @@ namespace Torrimex.Navsuite.Core
                     DateTime now = DateTime.Now;
                     Nmea2000ChannelDataListener.Instance.CalculatedMagVar =
                         MagneticVarianceCalculation.Calculate(base.Position.LatDeg, base.Position.LonDeg,
-                            now.Year + (double)now.DayOfYear / 365.25);
+                            now.Year + now.DayOfYear / 365.25);
 
                     NauticalFormatProvider.Instance.UpdateMagVarAvailability(true);
                 }
