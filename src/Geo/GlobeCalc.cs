@@ -20,7 +20,7 @@ namespace Torrimex.Navsuite.Geo
     public class GlobeCalc : IGlobeCalc
     {
         /// <summary>Earth radius in metres: one minute of arc is 1852 m.</summary>
-        private const double Radius = 1852.0 * 10800.0 / Math.PI;
+        private const double Radius = Distance.MetersPerNM * 10800.0 / Math.PI;
 
         private static readonly GlobeCalc _Rhumb = new GlobeCalc(Curve.Rhumb);
         private static readonly GlobeCalc _Straight = new GlobeCalc(Curve.Straight);

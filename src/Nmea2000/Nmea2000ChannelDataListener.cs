@@ -50,7 +50,7 @@ namespace Torrimex.Navsuite.Nmea2000
             }
             DateTime now = DateTime.Now;
             CalculatedMagVar = MagneticVarianceCalculation.Calculate(position.LatDeg, position.LonDeg,
-                now.Year + (double)now.DayOfYear / 365.25);
+                now.Year + now.DayOfYear / 365.25);
             NauticalFormatProvider.Instance.UpdateMagVarAvailability(true);
         }
         #endregion

@@ -111,10 +111,10 @@ namespace Torrimex.Navsuite.UDPChannelDataListener
             IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
             while (true)
             {
-                string text;
+                string datagram;
                 try
                 {
-                    text = Encoding.UTF8.GetString(client.Receive(ref remote));
+                    datagram = Encoding.UTF8.GetString(client.Receive(ref remote));
                 }
                 catch (Exception exc)
                 {
@@ -125,7 +125,7 @@ namespace Torrimex.Navsuite.UDPChannelDataListener
                     ExceptionManager.Publish(exc);
                     continue;
                 }
-                HandleDatagram(text);
+                HandleDatagram(datagram);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 
+using Torrimex.Navsuite.Geo;
+
 namespace Torrimex.Navsuite.Common.UnitConversion
 {
     /// <summary>
@@ -72,7 +74,7 @@ namespace Torrimex.Navsuite.Common.UnitConversion
                 case "Longitude":
                     return DegreesMinutes(value, value < 0 ? 'W' : 'E');
                 case "Speed":
-                    return Number(value * 3600.0 / 1852.0, number, withUnit ? " kn" : "");
+                    return Number(value * 3600.0 / Distance.MetersPerNM, number, withUnit ? " kn" : "");
                 case "Depth":
                     return Number(value, number, withUnit ? " m" : "");
                 case "Temperature":

@@ -25,8 +25,7 @@ namespace Torrimex.Navsuite.Core.Commands
         public object Execute()
         {
             _SaveCmd.Execute();
-            ChartSettingChangedEventArgs msg = new ChartSettingChangedEventArgs(_SaveCmd.ID, _PropertyName, _Value);
-            return EventMediatorFacade.Publish(msg);
+            return EventMediatorFacade.Publish(new ChartSettingChangedEventArgs(_SaveCmd.ID, _PropertyName, _Value));
         }
     }
 }

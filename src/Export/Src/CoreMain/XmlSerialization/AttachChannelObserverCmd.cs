@@ -9,10 +9,10 @@ namespace Torrimex.Navsuite.Core.Commands
     {
         private object _ChannelID;
         private object _ObserverGuid;
-        public AttachChannelObserverCmd(object channelID, object ObserverGuid)
+        public AttachChannelObserverCmd(object channelID, object observerGuid)
         {
             _ChannelID = channelID;
-            _ObserverGuid = ObserverGuid;
+            _ObserverGuid = observerGuid;
         }
         public object Execute()
         {
@@ -24,10 +24,10 @@ namespace Torrimex.Navsuite.Core.Commands
     {
         private object _ChannelID;
         private object _ObserverGuid;
-        public DetachChannelObserverCmd(object channelID, object ObserverGuid)
+        public DetachChannelObserverCmd(object channelID, object observerGuid)
         {
             _ChannelID = channelID;
-            _ObserverGuid = ObserverGuid;
+            _ObserverGuid = observerGuid;
         }
         public object Execute()
         {
