@@ -362,8 +362,8 @@ namespace Torrimex.Navsuite.Core
             }
 			#endregion
 
-			Angle WindMagDirection = NavDevices.WindSensor.TrueWindDirection;
-			_CalculatedChannels.WindVMG(gc.VelocityMadeGood(Vessel.GroundVector, WindMagDirection));
+			Angle trueWindDirection = NavDevices.WindSensor.TrueWindDirection;
+			_CalculatedChannels.WindVMG(gc.VelocityMadeGood(Vessel.GroundVector, trueWindDirection));
 
 
         }
@@ -383,7 +383,7 @@ namespace Torrimex.Navsuite.Core
         {
             foreach (NavObject obj in _NavObjects.Values)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < Vessel.MaxGuardZoneCount; i++)
                 {
                     GuardZone zone = _Vessel.GetGuardZone(i);
 					if (zone == null)

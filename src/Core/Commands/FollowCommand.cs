@@ -26,7 +26,6 @@ namespace Torrimex.Navsuite.Core.Commands
         public object Execute()
         {
             Voyage voyage = NavSpace.Vessel.Voyage;
-            IRoute route = voyage.Route;
 
             switch (_Action)
             {

@@ -33,8 +33,7 @@ namespace Torrimex.Navsuite.Core.Zones
             get { return _Area.Descriptor; }
             set
             {
-                Geo.GlobeArea area = (Geo.GlobeArea)new Geo.GeometryDescriptor(value).Create();
-                _Area = area;
+                _Area = new Geo.GeometryDescriptor(value).Create();
             }
         }
 

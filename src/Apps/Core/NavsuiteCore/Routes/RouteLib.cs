@@ -95,18 +95,18 @@ namespace Torrimex.Navsuite.Core
         #region Indexer Access
         public void Add(IRoute route)
         {
-            string tser = route.Name;
+            string uniqueName = route.Name;
             int i = 0;
-            while(_RouteNames.ContainsKey(tser.ToUpper()))
+            while(_RouteNames.ContainsKey(uniqueName.ToUpper()))
             {
 
-                tser = route.Name + "/" + i;
+                uniqueName = route.Name + "/" + i;
                 i++;
             }
-            route.Name = tser;
+            route.Name = uniqueName;
 
             _Routes[route.ID] = route;
-            _RouteNames[tser.ToUpper()] = route.ID;
+            _RouteNames[uniqueName.ToUpper()] = route.ID;
 
             Save();
         }
@@ -137,7 +137,7 @@ namespace Torrimex.Navsuite.Core
         #region Find
         public IRoute[] Find(GlobeArea area)
         {
-            ArrayList temp = new ArrayList();
+            ArrayList found = new ArrayList();
 
             foreach(IRoute r in _Routes.Values)
             {
@@ -146,12 +146,12 @@ namespace Torrimex.Navsuite.Core
                 {
                     if (area.Contains(r.Point(i).Position)&&r.Count > 1)
                     {
-                        temp.Add(r);
+                        found.Add(r);
                         break;
                     }
                 }
             }
-            return (IRoute[])temp.ToArray(typeof(IRoute));
+            return (IRoute[])found.ToArray(typeof(IRoute));
         }
 
         public IRoute Find(Guid id)
@@ -161,11 +161,10 @@ namespace Torrimex.Navsuite.Core
 
         public IRoute Find(string routeName)
         {
-            object tser = _RouteNames[routeName.ToUpper()];
-            if (tser != null)
+            object routeID = _RouteNames[routeName.ToUpper()];
+            if (routeID != null)
             {
-                Guid id = ((Guid)tser);
-                return (IRoute)_Routes[id];
+                return (IRoute)_Routes[(Guid)routeID];
             }
             return null;
         }
