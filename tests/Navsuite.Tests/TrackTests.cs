@@ -146,13 +146,23 @@ namespace Navsuite.Tests
             Restart();
             Assert.NotEqual(id, Voyage.Track.ID);
             Assert.True(Voyage.TrackRecordingEnabled && File.Exists(TrackFile(Voyage.Track.ID, ".Ctrk")));
+
+            // Two current tracks: neither is resumed, a new one records
+            Guid second = Voyage.Track.ID;
+            File.WriteAllText(TrackFile(id, ".Ctrk"), "");
+            Restart();
+            Assert.True(Voyage.Track.ID != id && Voyage.Track.ID != second && File.Exists(TrackFile(Voyage.Track.ID, ".Ctrk")));
+            Assert.False(File.Exists(TrackFile(id, ".Ctrk")) || File.Exists(TrackFile(second, ".Ctrk")));
         }
 
         [Fact]
         public void TracksAreRenamedShownAndDeleted()
         {
             Guid a = StartNew();
-            Guid b = StartNew();
+            foreach (ITrack t in NavSpace.TrackLib)         // the library may change while it is read
+                if (t.ID == a)
+                    StartNew();
+            Guid b = Voyage.Track.ID;
             Run(new TrackCmd(TrackAction.Rename, a, "Harbour run"));
             Exception ex;
             ModelServerSingleton.Instance.TryExecuteCommand(new TrackCmd(TrackAction.Rename, b, "HARBOUR RUN"), out ex);
@@ -209,6 +219,16 @@ namespace Navsuite.Tests
             Assert.Equal("Tāmaki run", (string)x.Attribute("Name"));
             Assert.Equal(id.ToString("D"), (string)x.Attribute("ID"));
             Assert.Equal(new[] { "Manual", "TrackEndManual" }, x.Elements("TrackPoint").Select(e => (string)e.Attribute("Cause")));
+
+            // The export file cannot be made: the track file is closed all the same
+            string xml = Path.ChangeExtension(TrackFile(id, ".trk"), ".xml");
+            File.Delete(xml);
+            Directory.CreateDirectory(xml);
+            Exception ex;
+            ModelServerSingleton.Instance.TryExecuteCommand(new ExportTrackCmd(id), out ex);
+            Assert.NotNull(ex);
+            new FileStream(TrackFile(id, ".trk"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            Directory.Delete(xml);
         }
         #endregion
 

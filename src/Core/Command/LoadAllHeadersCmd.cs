@@ -53,6 +53,7 @@ namespace Torrimex.Navsuite.Core.Commands
       if (fi.Length > 1)
       {
         TrackStorageHelper.SetNoneCurrent();
+        fi = di.GetFiles(TrackLib.CurrentTrackFileSearch); //none is current now
       }
      
        

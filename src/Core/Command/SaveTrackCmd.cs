@@ -214,7 +214,16 @@ namespace Torrimex.Navsuite.Core.Commands
 
             ITrack track = NavSpace.TrackLib.Find(_TrackID);
             FileStream fs = NavSpace.TrackLib.OpenTrackFile(track, FileMode.Open);
-            System.Xml.XmlWriter xw = System.Xml.XmlWriter.Create(Path.ChangeExtension(fs.Name, ".xml"));
+            System.Xml.XmlWriter xw;
+            try
+            {
+                xw = System.Xml.XmlWriter.Create(Path.ChangeExtension(fs.Name, ".xml"));
+            }
+            catch
+            {
+                NavSpace.TrackLib.CloseTrackFile(fs);
+                throw;
+            }
 
             xw.WriteStartDocument();
             xw.WriteStartElement("Track");

@@ -190,12 +190,15 @@ namespace Torrimex.Navsuite.Core
 		/// <param name="newName"></param>
 		public void Rename(ITrack track, string newName)
 		{
-			if (track.Name != newName)
+			lock (SyncRoot)
 			{
-				_TrackNames.Remove(track.Name.ToUpper());
-				_TrackNames[newName.ToUpper()] = track.ID;
+				if (track.Name != newName)
+				{
+					_TrackNames.Remove(track.Name.ToUpper());
+					_TrackNames[newName.ToUpper()] = track.ID;
 
-				track.Name = newName;
+					track.Name = newName;
+				}
 			}
 		}
 
@@ -271,13 +274,13 @@ namespace Torrimex.Navsuite.Core
 		}
 
 		/// <summary>
-		/// Enumerator thats uses track guid keys to find the track.
+		/// Enumerator over a copy of the tracks, taken under the lock.
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
 			lock (SyncRoot)
 			{
-				return _Tracks.Values.GetEnumerator();
+				return new List<ITrack>(_Tracks.Values).GetEnumerator();
 			}
 		}
 
