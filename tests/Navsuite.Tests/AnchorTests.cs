@@ -178,6 +178,7 @@ namespace Navsuite.Tests
                 Assert.Equal(new[] { ZoneFlags.Leave, ZoneFlags.Outside }, new[] { test[i](), test[i]() });
             }
             Assert.Equal(ZoneFlags.None, warn.Test(wp));                     // only the vessel
+            Assert.Equal(ZoneFlags.Inside, new WarningZone(wp, new DonutSlice(v, Distance.Zero, Distance.Meters(100), true), All, v).Test(NavSpace.Vessel));
             guard.ZoneFlags = ZoneFlags.Enter;
             wp.Position = NavDevices.GPS.Position;
             Assert.Equal(new[] { ZoneFlags.Enter, ZoneFlags.None }, new[] { guard.Test(wp), guard.Test(wp) });

@@ -179,6 +179,9 @@ namespace Navsuite.Tests
             Assert.Same(r, v.Route);
             Assert.Same(r.Point(1), v.Calc.W2);
             Assert.Equal("R9-1", Ch("Nav.Waypoint.Next.Name"));
+            Run(new FollowRouteCommand(r.ID, C, r.Point(1).ID));   // from the given origin
+            Assert.True(v.Calc.W1.Position.ExactlyEquals(C));
+            Assert.Throws<ArgumentException>(() => new FollowCommand(FollowAction.GoTo, C));
 
             GlobePoint x = P(-36.95, 174.81);
             Run(new FollowCommand(FollowAction.Next, x));

@@ -13,6 +13,10 @@ namespace Torrimex.Navsuite.Core.Commands
 
 		public FollowCommand(FollowAction action, GlobePoint pos)
         {
+            if (action == FollowAction.GoTo)
+            {
+                throw new ArgumentException("GoTo takes a route point ID", "action");
+            }
             _Action = action;
             _Arg = pos;
         }

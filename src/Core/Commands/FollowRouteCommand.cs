@@ -27,7 +27,7 @@ namespace Torrimex.Navsuite.Core.Commands
             IRoute route = NavSpace.RouteLib.Find(_RouteID);
             IRoutePoint rp = route.Point(_RoutePointID);
 
-            NavSpace.Vessel.Voyage.Follow(route, NavSpace.Vessel.Position, rp);
+            NavSpace.Vessel.Voyage.Follow(route, _Origin, rp);
 
             return null;
         }

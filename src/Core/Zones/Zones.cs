@@ -25,7 +25,7 @@ namespace Torrimex.Navsuite.Core.Zones
             _ZoneFlags = flags;
 
             if (testPos != null)
-                _Tracked = ! _Area.Contains((Geo.GlobePoint)testPos);
+                _Tracked = _Area.Contains((Geo.GlobePoint)testPos);
         }
 
         public string AreaDescriptor
