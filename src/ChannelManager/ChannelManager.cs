@@ -120,6 +120,12 @@ namespace Torrimex.Navsuite.ChannelManager
             bool changed, availabilityChanged;
             lock (_Locker)
             {
+                // The variation holds only the latest value of the source chosen now
+                if (id == MagneticVariationID && !Equals(value,
+                    _VariationSource == MagneticVariationSource.Calculated ? _CalculatedVariation : _SensorVariation))
+                {
+                    return;
+                }
                 channel = GetChannel(id);
                 changed = channel.SetValue(value, out availabilityChanged);
             }

@@ -370,11 +370,19 @@ namespace Torrimex.Navsuite.Core
 
 		public static void Handle(Vector ground)
         {
+            if (_Vessel == null)
+            {
+                return;
+            }
 			_Vessel.GroundVector = ground;
         }
 
 		public static void Handle(Vector water, bool headingFromSensor)
         {
+            if (_Vessel == null)
+            {
+                return;
+            }
             _Vessel.WaterVector = water;
             _Vessel.HeadingFromSensor = headingFromSensor;
         }

@@ -189,6 +189,16 @@ namespace Torrimex.Navsuite.DeviceHandlers
             
             try
             {
+                if (_WindSensor != null)
+                    _WindSensor.ShutDown();
+            }
+            catch (Exception exc)
+            {
+				ExceptionManager.Publish(exc);
+            }
+
+            try
+            {
                 if (_ChannelManager != null)
                     _ChannelManager.Shutdown();
             }

@@ -70,11 +70,12 @@ namespace Torrimex.Navsuite.DeviceHandlers
 
 		private void _WaterTemperatureSensor_CurrentValueChanged(object sender, EventArgs e)
 		{
-			if (_WaterTemperatureSensor != null && _WaterTemperatureSensor.IsAvailable)
+			IChannel channel = _WaterTemperatureSensor;	// ShutDown may clear the field meanwhile
+			if (channel != null && channel.IsAvailable)
 			{
 				lock (SyncRoot)
 				{
-					double value = Convert.ToDouble(_WaterTemperatureSensor.CurrentValue);
+					double value = Convert.ToDouble(channel.CurrentValue);
 					_WaterTemp = Temperature.Celsius(value);
 				}
 			}

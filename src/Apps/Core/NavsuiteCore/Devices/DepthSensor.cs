@@ -72,11 +72,12 @@ namespace Torrimex.Navsuite.DeviceHandlers
 
         void _Depth_CurrentValueChanged(object sender, EventArgs e)
         {
-            if (_DepthSensor != null && _DepthSensor.IsAvailable)
+            IChannel channel = _DepthSensor;    // ShutDown may clear the field meanwhile
+            if (channel != null && channel.IsAvailable)
             {
                 lock (_DepthUpdateLocker)
                 {
-                    double depthMetres = Convert.ToDouble(_DepthSensor.CurrentValue);
+                    double depthMetres = Convert.ToDouble(channel.CurrentValue);
 
                     _Depth = Depth.Meters(depthMetres);
                 }

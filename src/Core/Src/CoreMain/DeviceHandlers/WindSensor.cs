@@ -73,9 +73,10 @@ namespace Torrimex.Navsuite.DeviceHandlers
 
 		private void _TrueWindSpd_CurrentValueChanged(object sender, EventArgs e)
 		{
-			if (_TrueWindSpd != null && _TrueWindSpd.IsAvailable)
+			IChannel channel = _TrueWindSpd;	// ShutDown may clear the field meanwhile
+			if (channel != null && channel.IsAvailable)
 			{				
-				double newValue = Convert.ToDouble(_TrueWindSpd.CurrentValue);
+				double newValue = Convert.ToDouble(channel.CurrentValue);
 				_TrueWindSpeed = Speed.MetersPerSecond(newValue);
 
 		
@@ -86,9 +87,10 @@ namespace Torrimex.Navsuite.DeviceHandlers
 	
 		private void _TrueWindDir_CurrentValueChanged(object sender, EventArgs e)
 		{
-			if (_TrueWindDir != null && _TrueWindDir.IsAvailable)
+			IChannel channel = _TrueWindDir;	// ShutDown may clear the field meanwhile
+			if (channel != null && channel.IsAvailable)
 			{
-				double newValue = Convert.ToDouble(_TrueWindDir.CurrentValue);
+				double newValue = Convert.ToDouble(channel.CurrentValue);
 				_TrueWindDirection = Angle.Deg(newValue);
 	
 
